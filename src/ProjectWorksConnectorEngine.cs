@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.IO;
 using Contracts;
 using Contracts.Data;
 using Contracts.Data.ImportModel;
@@ -323,7 +324,7 @@ namespace ConnectorProjectWorks
                                         custom_fields.Add(new ConnectorCustomField(ConnectorMappingEntityType.COMPANY, attrib_name, attrib_name, attrib_types, attrib_enums_values));
                                         break;
                                     case 3: // JOB
-                                        custom_fields.Add(new ConnectorCustomField(ConnectorMappingEntityType.PROJECT, attrib_name, attrib_name, attrib_types, attrib_enums_values));
+                                        custom_fields.Add(new ConnectorCustomField(ConnectorMappingEntityType.JOB, attrib_name, attrib_name, attrib_types, attrib_enums_values));
                                         break;
                                 }
                             }
@@ -638,7 +639,7 @@ namespace ConnectorProjectWorks
 
         private void ImportProjects(string auth, string api_base_url, string filter_name = null, string filter_value = null)
         {
-            if (EntityIsExcluded(ConnectorMappingEntityType.PROJECT))
+            if (EntityIsExcluded(ConnectorMappingEntityType.JOB))
             {
                 return;
             }
@@ -820,7 +821,7 @@ namespace ConnectorProjectWorks
                         // identities.
                         input_project.IdentifyByProperty(nameof(Contracts.Data.ImportModel.Project.Name));
 
-                        if (project.CustomFields != null && CustomFieldsAreMapped(ConnectorMappingEntityType.PROJECT))
+                        if (project.CustomFields != null && CustomFieldsAreMapped(ConnectorMappingEntityType.JOB))
                         {
                             var custom_fields_attribs =
                             from attrib in project.CustomFields.Select(CreateAttributeForCustomField)

@@ -1,0 +1,30 @@
+using System;
+using System.Linq;
+using ConnectorProjectWorks;
+using Contracts.IO;
+using SynergyServerScripting.Connectors;
+using Xunit;
+
+namespace ConnectorProjectWorks.Tests
+{
+	public class DescriberTests
+	{
+		static readonly byte[] PNG_SIGNATURE = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };
+
+		[Fact]
+		public void Both_logos_load_as_png_bytes()
+		{
+			var describer = new ProjectWorksDescriber();
+			var logger = new NullLogger();
+
+			Assert.Equal(PNG_SIGNATURE, describer.GetLogoSmall(logger)?.Take(8));
+			Assert.Equal(PNG_SIGNATURE, describer.GetLogoLarge(logger)?.Take(8));
+		}
+
+		class NullLogger : ILogger
+		{
+			public void LogMessage(string message, LogLevel level) { }
+			public void LogException(string message, Exception exception) => throw exception;
+		}
+	}
+}
