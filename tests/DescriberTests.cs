@@ -1,8 +1,4 @@
-using System;
 using System.Linq;
-using ConnectorProjectWorks;
-using Contracts.IO;
-using SynergyServerScripting.Connectors;
 using Xunit;
 
 namespace ConnectorProjectWorks.Tests
@@ -15,16 +11,10 @@ namespace ConnectorProjectWorks.Tests
 		public void Both_logos_load_as_png_bytes()
 		{
 			var describer = new ProjectWorksDescriber();
-			var logger = new NullLogger();
+			var log = new Harness.Log();
 
-			Assert.Equal(PNG_SIGNATURE, describer.GetLogoSmall(logger)?.Take(8));
-			Assert.Equal(PNG_SIGNATURE, describer.GetLogoLarge(logger)?.Take(8));
-		}
-
-		class NullLogger : ILogger
-		{
-			public void LogMessage(string message, LogLevel level) { }
-			public void LogException(string message, Exception exception) => throw exception;
+			Assert.Equal(PNG_SIGNATURE, describer.GetLogoSmall(log)?.Take(8));
+			Assert.Equal(PNG_SIGNATURE, describer.GetLogoLarge(log)?.Take(8));
 		}
 	}
 }
