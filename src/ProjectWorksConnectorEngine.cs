@@ -90,12 +90,6 @@ namespace ConnectorProjectWorks
             _project_number_filters = GetTestModeSettingValues("Job Number");
 
             LoadAccessSettings(out var auth, out var api_url);
-            // A single trailing slash is removed so that appended paths such as "/Clients" do not
-            // produce "//". A lone "/" is left as it is.
-            if (!string.IsNullOrWhiteSpace(api_url) && api_url.EndsWith("/") && api_url.Length > 1)
-            {
-                api_url = api_url.Substring(0, api_url.Length - 1);
-            }
             LoadCustomSettingsValues(auth, api_url);
 
             if (_connector_run_type != ConnectorRunType.Manual)
@@ -438,6 +432,13 @@ namespace ConnectorProjectWorks
 
             // A missing key leaves its variable null, and it is still passed to GetAuthHeader.
             auth = HttpHelper.GetAuthHeader(public_key, private_key);
+
+            // A single trailing slash is removed so that appended paths such as "/Clients" do not
+            // produce "//". A lone "/" is left as it is.
+            if (!string.IsNullOrWhiteSpace(api_url) && api_url.EndsWith("/") && api_url.Length > 1)
+            {
+                api_url = api_url.Substring(0, api_url.Length - 1);
+            }
 
             _logger.LogMessage("Load Access settings finished", LogLevel.DEBUG);
         }
