@@ -94,10 +94,11 @@ namespace ConnectorProjectWorks
 
             if (_connector_run_type != ConnectorRunType.Manual)
             {
+                // The timestamp is taken before any page is fetched, so a job modified during the
+                // fetch is asked for again on the next incremental run.
+                var run_started = DateTime.UtcNow;
                 PerformFullImport(auth, api_url);
-                // The timestamp is taken after all pages are fetched, so a job modified during the
-                // fetch can be skipped on the next incremental run.
-                LastUpdatedDateTime = DateTime.UtcNow;
+                LastUpdatedDateTime = run_started;
             }
             else
             {
@@ -474,12 +475,11 @@ namespace ConnectorProjectWorks
 
             var billing_url = api_base_url + "/Clients/BillingContacts";
 
-            // The filter value is appended to the query string without URL encoding.
             if (!string.IsNullOrWhiteSpace(filter_name) && !string.IsNullOrWhiteSpace(filter_value))
             {
                 // This URL has no existing query string, hence "?"; the user and client URLs use
                 // "&".
-                billing_url += "?" + filter_name + "=" + filter_value;
+                billing_url += "?" + filter_name + "=" + Uri.EscapeDataString(filter_value);
             }
 
             LogIfNotManual("Import billing contacts started", LogLevel.INFO);
@@ -537,7 +537,7 @@ namespace ConnectorProjectWorks
             var user_url = api_base_url + "/Users?includeCustomFields=true";
             if (!string.IsNullOrWhiteSpace(filter_name) && !string.IsNullOrWhiteSpace(filter_value))
             {
-                user_url += "&" + filter_name + "=" + filter_value;
+                user_url += "&" + filter_name + "=" + Uri.EscapeDataString(filter_value);
             }
 
             LogIfNotManual("Import user contacts started", LogLevel.INFO);
@@ -584,7 +584,7 @@ namespace ConnectorProjectWorks
                 var clients_url = api_base_url + "/Clients?includeCustomFields=true";
                 if (!string.IsNullOrWhiteSpace(filter_name) && !string.IsNullOrWhiteSpace(filter_value))
                 {
-                    clients_url += "&" + filter_name + "=" + filter_value;
+                    clients_url += "&" + filter_name + "=" + Uri.EscapeDataString(filter_value);
                 }
                 var skip = 1;
 
@@ -649,7 +649,7 @@ namespace ConnectorProjectWorks
             var projects_url = api_base_url + "/Projects?query.includeCustomFields=true";
             if (!string.IsNullOrWhiteSpace(filter_name) && !string.IsNullOrWhiteSpace(filter_value))
             {
-                projects_url += "&" + filter_name + "=" + filter_value;
+                projects_url += "&" + filter_name + "=" + Uri.EscapeDataString(filter_value);
             }
 
             var only_jobs_updated_since_last_updated_date_item = _connector_instance.configuration
@@ -1123,10 +1123,9 @@ namespace ConnectorProjectWorks
                 return false;
             }
 
-            // Once any custom field is configured for this entity type, the result is true if any
-            // custom field of any entity has a mapping with an attribute.
+            // True when a custom field of this entity type has a mapping with an attribute.
             var mapped_field_mappings = _connector_instance.mappings
-                .SelectMany(m => _connector_instance.custom_field_default_mappings,
+                .SelectMany(m => custom_field_mappings,
                     (m, f) => new { m, f })
                 .Where(c => c.m.source_field == c.f.source_field && c.m.attributeid != null)
                 .Select(c => c.f);

@@ -266,8 +266,7 @@ namespace ConnectorProjectWorks
 		}
 
 		/// <summary>
-		/// Two job mappings both target the "Project Manager" attribute (account manager and
-		/// project manager), so whichever the host applies last wins.
+		/// The job's account manager and project manager go to attributes of their own.
 		/// </summary>
 		public static IList<ConnectorDefaultMapping> GetMappingsList()
 		{
@@ -286,7 +285,7 @@ namespace ConnectorProjectWorks
 				new ConnectorDefaultMapping(ConnectorMappingEntityType.JOB, SourceFields.PROJECT_IS_NON_REIMBURSABLE_EXPENSE_BILLABLE, "Is Non-Reimbursable Expense Billable", AttributeType.BOOLEAN),
 				new ConnectorDefaultMapping(ConnectorMappingEntityType.JOB, SourceFields.PROJECT_TYPE, "Job Type", AttributeType.ENUM),
 				new ConnectorDefaultMapping(ConnectorMappingEntityType.JOB, SourceFields.PROJECT_STATUS, "Job Status", AttributeType.ENUM),
-				new ConnectorDefaultMapping(ConnectorMappingEntityType.JOB, SourceFields.PROJECT_ACCOUNT_MANAGER, "Project Manager", AttributeType.CONTACT),
+				new ConnectorDefaultMapping(ConnectorMappingEntityType.JOB, SourceFields.PROJECT_ACCOUNT_MANAGER, "Account Manager", AttributeType.CONTACT),
 				new ConnectorDefaultMapping(ConnectorMappingEntityType.JOB, SourceFields.PROJECT_DEFAULT_BILLING_CONTACT, "Default Billing Contact", AttributeType.CONTACT),
 				new ConnectorDefaultMapping(ConnectorMappingEntityType.JOB, SourceFields.PROJECT_CLIENT, "Client", AttributeType.COMPANY),
 				new ConnectorDefaultMapping(ConnectorMappingEntityType.JOB, SourceFields.PROJECT_OFFICE, "Office", AttributeType.STRING),

@@ -123,6 +123,21 @@ namespace ConnectorProjectWorks.Tests
 		}
 
 		[Fact]
+		public void A_mapped_company_custom_field_brings_no_unmapped_job_custom_field()
+		{
+			using var api = Serve(Account());
+			var connector = Connector(api);
+			MapCustomField(connector, ConnectorMappingEntityType.COMPANY, "Tier");
+			// Offered to the host, but mapped onto no attribute.
+			connector.custom_field_default_mappings.Add(new ConnectorDefaultMapping(ConnectorMappingEntityType.JOB, "Priority", "Priority", AttributeType.ENUM));
+
+			var model = Extract(connector);
+
+			Assert.Equal("Gold", Value(model.Companies.Single(c => c.Name == "Acme"), "Tier"));
+			Assert.Null(Value(model.Projects.Single(p => p.Name == "Bridge"), "Priority"));
+		}
+
+		[Fact]
 		public void A_mapping_exclusion_keeps_that_entity_type_out()
 		{
 			using var api = Serve(Account());

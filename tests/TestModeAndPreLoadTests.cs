@@ -57,6 +57,14 @@ namespace ConnectorProjectWorks.Tests
 		}
 
 		[Fact]
+		public void A_staff_email_with_a_plus_sign_reaches_the_server_intact()
+		{
+			var model = TestMode((MANUAL_STAFF_EMAIL, "jo+1@example.com"));
+
+			Assert.Equal(new[] { "jo+1@example.com" }, model.Contacts.Select(c => c.Email));
+		}
+
+		[Fact]
 		public void Pre_load_reads_every_page_and_describes_each_usable_custom_field()
 		{
 			var account = Account();
