@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Contracts.Data;
 using Contracts.Data.ImportModel;
@@ -22,13 +21,9 @@ namespace ConnectorProjectWorks.Tests
 		{
 			using var api = Serve(Account());
 			var inputs = new ProjectWorksDescriber().GetTestModeSetup().Settings;
-			var filled = values.Select(v => inputs.Single(i => i.Name == v.name)).Select((input, i) => new ConnectorManualModeSetting
-			{
-				Name = input.Name,
-				Type = input.Type,
-				SourceField = input.SourceField,
-				Value = values[i].value
-			}).ToList();
+			var filled = (from v in values
+				let input = inputs.Single(i => i.Name == v.name)
+				select new ConnectorManualModeSetting { Name = input.Name, Type = input.Type, SourceField = input.SourceField, Value = v.value }).ToList();
 			return new ProjectWorksConnectorEngine(Connector(api), new Log(), ConnectorRunType.Manual, filled).ExtractData();
 		}
 
