@@ -356,9 +356,9 @@ namespace ConnectorProjectWorks
             try
             {
                 var skip = 1;
-                // Only job custom fields (entity type 3) are loaded. Contact and company custom
-                // fields that share a label with a job field will use the job field's option map.
-                var api_url_custom_fields = api_url + "/CustomFields?entityTypeID=3";
+                // The custom fields of every entity type are loaded, the same path the pre-load
+                // reads, so contact and company dropdown fields get their option maps too.
+                var api_url_custom_fields = api_url + "/CustomFields";
 
                 _logger.LogMessage("Extract pre load attributes started", LogLevel.DEBUG);
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Contracts.Data;
 using Contracts.Data.ImportModel;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using static ConnectorProjectWorks.ProjectWorksDescriber;
 using static ConnectorProjectWorks.Tests.Harness;
@@ -109,16 +110,21 @@ namespace ConnectorProjectWorks.Tests
 		[Fact]
 		public void Mapped_custom_fields_arrive_as_attributes_with_an_option_value_as_its_text()
 		{
-			using var api = Serve(Account());
+			var account = Account();
+			((JArray)account["Clients"][0]["CustomFields"]).Add(JObject.Parse("""{ "Label": "Grade", "Value": "2", "TypeID": 6, "EntityTypeID": 2 }"""));
+			((JArray)account["CustomFields"]).Add(JObject.Parse("""{ "Label": "Grade", "TypeID": 6, "EntityTypeID": 2, "Options": [ { "Value": 1, "Text": "Bronze" }, { "Value": 2, "Text": "Silver" } ] }"""));
+			using var api = Serve(account);
 			var connector = Connector(api);
 			MapCustomField(connector, ConnectorMappingEntityType.CONTACT, "Shoe Size");
 			MapCustomField(connector, ConnectorMappingEntityType.COMPANY, "Tier");
+			MapCustomField(connector, ConnectorMappingEntityType.COMPANY, "Grade");
 			MapCustomField(connector, ConnectorMappingEntityType.JOB, "Priority");
 
 			var model = Extract(connector);
 
 			Assert.Equal("9", Value(model.Contacts.Single(c => c.Email == "ada@example.com"), "Shoe Size"));
 			Assert.Equal("Gold", Value(model.Companies.Single(c => c.Name == "Acme"), "Tier"));
+			Assert.Equal("Silver", Value(model.Companies.Single(c => c.Name == "Acme"), "Grade"));
 			Assert.Equal("High", Value(model.Projects.Single(p => p.Name == "Bridge"), "Priority"));
 		}
 
