@@ -659,10 +659,9 @@ namespace ConnectorProjectWorks
 
             var num_days_str = _connector_instance.configuration.FirstOrDefault(c => c.name == "Only import jobs created/updated in the last (X) number of days only.")?.value;
             var num_days = 0;
-            // Empty means no day limit. A value that is non-numeric, negative or exactly "0" is
-            // rejected. Note that " 0 " is caught by the Trim check, while "00" parses to 0 and
-            // passes with no limit.
-            if (!((string.IsNullOrWhiteSpace(num_days_str) || int.TryParse(num_days_str, out num_days)) && num_days >= 0) || num_days_str?.Trim() == "0")
+            // Empty means no day limit. A value that is non-numeric or parses to zero or less is
+            // rejected.
+            if (!(string.IsNullOrWhiteSpace(num_days_str) || (int.TryParse(num_days_str, out num_days) && num_days > 0)))
             {
                 // This throws before any page is read, which aborts the whole extract.
                 throw new Exception("The input [Only import jobs created/updated in the last (X) number of days only.] must be set to a valid number greater than zero, or empty");

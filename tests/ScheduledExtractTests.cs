@@ -70,7 +70,7 @@ namespace ConnectorProjectWorks.Tests
 
 			Assert.Equal(new[] { "Bridge", "Road" }, Names(Extract(Connector(api, (Settings.GET_JOBS_CREATED_IN_THE_LAST_X_DAYS, "7")))));
 
-			var error = Assert.Throws<Exception>(() => Extract(Connector(api, (Settings.GET_JOBS_CREATED_IN_THE_LAST_X_DAYS, "-3"))));
+			var error = Assert.Throws<Exception>(() => Extract(Connector(api, (Settings.GET_JOBS_CREATED_IN_THE_LAST_X_DAYS, "00"))));
 			Assert.Contains("must be set to a valid number greater than zero", error.Message);
 		}
 
