@@ -499,9 +499,16 @@ namespace ConnectorProjectWorks
                             continue;
                         }
 
-                        // TryAdd keeps the first contact seen for an id. The company staff list
-                        // below is still appended, so duplicate ids can appear in it.
-                        _contacts.TryAdd((billing_contact.BillingContactId, false), contact, false, null);
+                        // A billing contact already loaded under its id is not added again. One
+                        // whose client company already exists joins that company's StaffContacts.
+                        if (!_contacts.TryAdd((billing_contact.BillingContactId, false), contact, false, null))
+                        {
+                            continue;
+                        }
+                        if (_companies.TryGetValue(billing_contact.ClientId, out var company))
+                        {
+                            company.StaffContacts.Add(contact);
+                        }
                         if (_company_staff.TryGetValue(billing_contact.ClientId, out var list))
                         {
                             list.Add((billing_contact.BillingContactId, contact));
@@ -1006,8 +1013,8 @@ namespace ConnectorProjectWorks
 
             if (_company_staff != null && item.ClientId != null && _company_staff.TryGetValue(item.ClientId, out var all_staff))
             {
-                // StaffContacts reflects only the billing contacts loaded before this company was
-                // created.
+                // Billing contacts loaded after this company was created are added to
+                // StaffContacts by ImportBillingContacts.
                 company.StaffContacts = all_staff.Select(c => c.Item2).ToList();
             }
 

@@ -49,6 +49,11 @@ namespace ConnectorProjectWorks.Tests
 			Assert.Equal("Acme Holdings", ((Company)Value(job, SourceFields.PROJECT_CLIENT)).Name);
 			Assert.Equal("user2@example.com", ((Contact)Value(job, SourceFields.PROJECT_PROJECT_MANAGER)).Email);
 			Assert.All(model.Projects.Concat<ImportEntity>(model.Companies).Concat(model.Contacts), e => Assert.True(e.IncludedInTestMode));
+
+			// A named client lists each of its billing contacts once: the one named by email too,
+			// and the one pulled in after the client was created.
+			var holdings = TestMode((MANUAL_CLIENT_NAME, "Acme Holdings"), (MANUAL_STAFF_EMAIL, "hold@holdings.example")).Companies.Single();
+			Assert.Equal(new[] { "hold@holdings.example", "jo+1@example.com" }, holdings.StaffContacts.Select(c => c.Email));
 		}
 
 		[Fact]
