@@ -48,6 +48,7 @@ namespace ConnectorProjectWorks
             new Dictionary<string, Dictionary<string, string>>(StringComparer.InvariantCultureIgnoreCase);
 
         private Dictionary<string, string> _server_settings = new Dictionary<string, string>();
+        private bool _job_import_failed;
 
         public ProjectWorksConnectorEngine(ConnectorInfo connector_instance, ILogger logger, ConnectorRunType connector_run_type, List<ConnectorManualModeSetting> manual_mode_settings = null, List<ConnectorMappingExclusion> mapping_exclusions = null) : base(connector_instance, logger, connector_run_type, manual_mode_settings, mapping_exclusions)
         {
@@ -95,10 +96,14 @@ namespace ConnectorProjectWorks
             if (_connector_run_type != ConnectorRunType.Manual)
             {
                 // The timestamp is taken before any page is fetched, so a job modified during the
-                // fetch is asked for again on the next incremental run.
+                // fetch is asked for again on the next incremental run. A failed job import keeps
+                // the previous date, so the jobs it dropped are asked for again.
                 var run_started = DateTime.UtcNow;
                 PerformFullImport(auth, api_url);
-                LastUpdatedDateTime = run_started;
+                if (!_job_import_failed)
+                {
+                    LastUpdatedDateTime = run_started;
+                }
             }
             else
             {
@@ -853,6 +858,7 @@ namespace ConnectorProjectWorks
                 }
                 catch (Exception ex)
                 {
+                    _job_import_failed = true;
                     _logger.LogMessage($"Error in importing jobs: {ex}", LogLevel.ERROR);
                     if (!string.IsNullOrWhiteSpace(projects_url))
                     {
@@ -1280,8 +1286,8 @@ namespace ConnectorProjectWorks
             {
                 case AttributeType.BOOLEAN:
                 case AttributeType.TOGGLE:
-                    // Any value other than true, yes or 1 counts as false, so an empty filter
-                    // value matches false fields.
+                    // Any value other than true, yes or 1 counts as false, so an empty or missing
+                    // filter value matches false fields.
                     return IsTruthy(field_string_value) == IsTruthy(field_value);
                 case AttributeType.DATE:
                 case AttributeType.DATETIME:
@@ -1314,9 +1320,9 @@ namespace ConnectorProjectWorks
         }
         private bool IsTruthy(string value)
         {
-            return value.Equals("true", StringComparison.InvariantCultureIgnoreCase)
-                || value.Equals("yes", StringComparison.InvariantCultureIgnoreCase)
-                || value.Equals("1", StringComparison.InvariantCultureIgnoreCase);
+            return string.Equals(value, "true", StringComparison.InvariantCultureIgnoreCase)
+                || string.Equals(value, "yes", StringComparison.InvariantCultureIgnoreCase)
+                || string.Equals(value, "1", StringComparison.InvariantCultureIgnoreCase);
         }
 
         private bool MatchCustomFieldValue(ProjectItem proj, string field_name, string field_value)

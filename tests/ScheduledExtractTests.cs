@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Contracts.Data;
 using Contracts.Data.ImportModel;
+using Contracts.IO;
 using Newtonsoft.Json.Linq;
+using SynergyServerScripting.Connectors;
 using Xunit;
 using static ConnectorProjectWorks.ProjectWorksDescriber;
 using static ConnectorProjectWorks.Tests.Harness;
@@ -52,8 +55,11 @@ namespace ConnectorProjectWorks.Tests
 		{
 			using var api = Serve(Account());
 			var connector = Connector(api, (Settings.GET_JOBS_CREATED_UPDATED_AFTER_LAST_UPDATED_DATE, "1"));
-			var first = new ProjectWorksConnectorEngine(connector, new Log(), ConnectorRunType.Scheduled);
+			var log = new JobEditedDuringFetch();
+			var first = new ProjectWorksConnectorEngine(connector, log, ConnectorRunType.Scheduled);
 			Assert.Equal(3, first.ExtractData().Projects.Count);
+			// A job edited once the job fetch has begun is asked for again.
+			Assert.True(first.LastUpdatedDateTime <= log.Edited);
 
 			var next = new ProjectWorksConnectorEngine(connector, new Log(), ConnectorRunType.Scheduled)
 			{
@@ -61,6 +67,37 @@ namespace ConnectorProjectWorks.Tests
 			};
 
 			Assert.Equal(new[] { "Road" }, Names(next.ExtractData()));
+		}
+
+		[Fact]
+		public void A_failed_job_fetch_leaves_the_date_where_it_was()
+		{
+			var account = Account();
+			((JArray)account["Projects"]).Add(JObject.Parse("""{ "ProjectID": "104", "ProjectName": "Pier", "StartDate": "TBC" }"""));
+			using var api = Serve(account);
+			var engine = new ProjectWorksConnectorEngine(Connector(api, (Settings.GET_JOBS_CREATED_UPDATED_AFTER_LAST_UPDATED_DATE, "1")), new Log(), ConnectorRunType.Scheduled);
+
+			Assert.Empty(engine.ExtractData().Projects);
+			Assert.Equal(DateTime.MinValue, engine.LastUpdatedDateTime);
+		}
+
+		/// <summary>
+		/// Notes the moment the job fetch begins, as a job edited then, and holds the fetch a second.
+		/// </summary>
+		class JobEditedDuringFetch : ILogger
+		{
+			public DateTime Edited;
+
+			public void LogMessage(string message, LogLevel level)
+			{
+				if (message == "Import jobs started")
+				{
+					Edited = DateTime.UtcNow;
+					Thread.Sleep(1000);
+				}
+			}
+
+			public void LogException(string message, Exception exception) { }
 		}
 
 		[Fact]
@@ -89,13 +126,14 @@ namespace ConnectorProjectWorks.Tests
 		[InlineData(SourceFields.PROJECT_PROJECT_MANAGER, "PAT@example.com", "Bridge")]
 		[InlineData(SourceFields.PROJECT_OFFICE, "south", "Tunnel")]
 		[InlineData("Priority", "Low", "Tunnel")]
-		public void Filter_field_keeps_the_jobs_whose_value_matches(string field, string value, string job)
+		[InlineData(SourceFields.PROJECT_IS_ACTIVE, null, "Road", "Tunnel")]
+		public void Filter_field_keeps_the_jobs_whose_value_matches(string field, string value, params string[] jobs)
 		{
 			using var api = Serve(Account());
 
 			var model = Extract(Connector(api, (Settings.FILTER_FIELD_NAME, field), (Settings.FILTER_FIELD_VALUE, value)));
 
-			Assert.Equal(new[] { job }, Names(model));
+			Assert.Equal(jobs, Names(model));
 		}
 
 		[Fact]
