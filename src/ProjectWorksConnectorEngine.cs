@@ -199,7 +199,7 @@ namespace ConnectorProjectWorks
             // as well. Companies that were only fetched as "missing" do not qualify, because the
             // comparison is against the name filter set.
             var associated_contacts = _companies.Where(c => _company_name_filters.Any(f => f.Equals(c.Value.Name, StringComparison.OrdinalIgnoreCase))).ToHashSet();
-            if (associated_contacts.Any())
+            if (associated_contacts.Any() && !EntityIsExcluded(ConnectorMappingEntityType.CONTACT))
             {
                 _logger.LogMessage("Import associated contacts started", LogLevel.INFO);
                 foreach (var company in associated_contacts)
@@ -848,10 +848,9 @@ namespace ConnectorProjectWorks
 
                         _logger.LogMessage($"Added job {project.ProjectId} - {input_project.Name} to the import list", LogLevel.DEBUG);
 
-                        // Dictionary.Add throws on a repeated ProjectId, for example when two
-                        // manual filters return the same job. The catch below then stops all
-                        // remaining pages.
-                        _projects.Add(project.ProjectId, input_project);
+                        // A repeated ProjectId, for example when two manual filters return the
+                        // same job, keeps the first.
+                        _projects.TryAdd(project.ProjectId, input_project, false, null);
                     }
 
                     skip = next_skip;
