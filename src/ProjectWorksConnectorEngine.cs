@@ -132,8 +132,8 @@ namespace ConnectorProjectWorks
             // the associated dictionaries are emitted. If projects are excluded or none match, no
             // companies or contacts are imported at all.
             var config_item_only_associated = _connector_instance.configuration.FirstOrDefault(c => c.name == "Only import Companies/Contacts associated with imported jobs");
-            var only_associated_actiities = config_item_only_associated?.value == "1";
-            if (!only_associated_actiities)
+            var only_associated_entities = config_item_only_associated?.value == "1";
+            if (!only_associated_entities)
             {
                 foreach (var company in _companies.Values)
                 {
@@ -198,11 +198,11 @@ namespace ConnectorProjectWorks
             // For each company named by the test-mode filter, its billing contacts are pulled in
             // as well. Companies that were only fetched as "missing" do not qualify, because the
             // comparison is against the name filter set.
-            var associated_contacts = _companies.Where(c => _company_name_filters.Any(f => f.Equals(c.Value.Name, StringComparison.OrdinalIgnoreCase))).ToHashSet();
-            if (associated_contacts.Any() && !EntityIsExcluded(ConnectorMappingEntityType.CONTACT))
+            var named_companies = _companies.Where(c => _company_name_filters.Any(f => f.Equals(c.Value.Name, StringComparison.OrdinalIgnoreCase))).ToHashSet();
+            if (named_companies.Any() && !EntityIsExcluded(ConnectorMappingEntityType.CONTACT))
             {
                 _logger.LogMessage("Import associated contacts started", LogLevel.INFO);
-                foreach (var company in associated_contacts)
+                foreach (var company in named_companies)
                 {
                     ImportBillingContacts(auth, api_url, "query.clientID", company.Key);
                 }
@@ -349,11 +349,11 @@ namespace ConnectorProjectWorks
 
         private void LoadCustomSettingsValues(string auth, string api_url)
         {
-            var mapped_um_fields = _connector_instance.custom_field_default_mappings?.Select(x => x.source_field)?.ToList();
+            var mapped_custom_fields = _connector_instance.custom_field_default_mappings?.Select(x => x.source_field)?.ToList();
             var job_filter_field_name = _connector_instance.configuration.FirstOrDefault(c => c.name == "Filter field name")?.value;
             // Option lookups are only needed when a job filter field is set or custom fields are
             // mapped. Otherwise the HTTP calls are skipped.
-            if (string.IsNullOrWhiteSpace(job_filter_field_name) && (mapped_um_fields == null || !mapped_um_fields.Any()))
+            if (string.IsNullOrWhiteSpace(job_filter_field_name) && (mapped_custom_fields == null || !mapped_custom_fields.Any()))
             {
                 return;
             }
@@ -928,25 +928,25 @@ namespace ConnectorProjectWorks
             if (item == null || string.IsNullOrWhiteSpace(item.ContactName))
                 return null;
 
-            string FirstName, LastName;
+            string first_name, last_name;
 
             // Split the contact name into first and last name
             if (item.ContactName.Contains(" "))
             {
-                var contact_name = item.ContactName.Split(' ');
-                FirstName = contact_name[0];
-                LastName = string.Join(" ", item.ContactName.Replace(FirstName + " ", ""));
+                var name_parts = item.ContactName.Split(' ');
+                first_name = name_parts[0];
+                last_name = string.Join(" ", item.ContactName.Replace(first_name + " ", ""));
             }
             else
             {
-                FirstName = item.ContactName;
-                LastName = " ";
+                first_name = item.ContactName;
+                last_name = " ";
             }
 
             var contact = new Contact
             {
-                FirstName = FirstName,
-                LastName = LastName,
+                FirstName = first_name,
+                LastName = last_name,
                 Email = item.ContactEmail ?? "",
                 Attributes = AttributeList.Create(new[] {
                     CreateAttrib("ProjectWorks Billing Contact ID", item.BillingContactId),
@@ -1043,9 +1043,9 @@ namespace ConnectorProjectWorks
 
             // For type 6 the stored option value is replaced with its display text when known.
             // Unknown or empty text keeps the raw value.
-            if (item.TypeId == 6 && _custom_field_enum_values.TryGetValue(attrib_name, out var mapped_um_vals))
+            if (item.TypeId == 6 && _custom_field_enum_values.TryGetValue(attrib_name, out var mapped_enum_vals))
             {
-                if (mapped_um_vals.TryGetValue(attrib_value, out var resultValue) && !string.IsNullOrEmpty(resultValue))
+                if (mapped_enum_vals.TryGetValue(attrib_value, out var resultValue) && !string.IsNullOrEmpty(resultValue))
                 {
                     attrib_value = resultValue;
                 }
@@ -1062,9 +1062,9 @@ namespace ConnectorProjectWorks
                 }
                 attrib_value = string.Join(", ", values);
             }
-            else if (item.TypeId == 3 && DateTime.TryParse(attrib_value, out var my_date))
+            else if (item.TypeId == 3 && DateTime.TryParse(attrib_value, out var attrib_date))
             {
-                return CreateAttrib(attrib_name, SpecifyDateKind(my_date, true));
+                return CreateAttrib(attrib_name, SpecifyDateKind(attrib_date, true));
             }
 
             var attrib = CreateAttrib(attrib_name, attrib_value);
@@ -1174,9 +1174,9 @@ namespace ConnectorProjectWorks
 
         private bool IsProjectIncludedInFilter(ProjectItem item, IEnumerable<ConnectorDefaultMapping> mappings)
         {
-            var ignore_active = _connector_instance.configuration.FirstOrDefault(c => c.name == "Exclude Archived Jobs")?.value == "1";
+            var exclude_archived = _connector_instance.configuration.FirstOrDefault(c => c.name == "Exclude Archived Jobs")?.value == "1";
             // Only the status name "Archived" is excluded. Other inactive statuses still pass.
-            if (ignore_active && item.ProjectStatusName?.Equals("Archived", StringComparison.InvariantCultureIgnoreCase) == true)
+            if (exclude_archived && item.ProjectStatusName?.Equals("Archived", StringComparison.InvariantCultureIgnoreCase) == true)
             {
                 return false;
             }
@@ -1291,9 +1291,9 @@ namespace ConnectorProjectWorks
                 case AttributeType.DATE:
                 case AttributeType.DATETIME:
                     if (DateTime.TryParse(field_string_value, out DateTime field_date) &&
-                        DateTime.TryParse(field_value, out DateTime my_date))
+                        DateTime.TryParse(field_value, out DateTime filter_date))
                     {
-                        return field_date.Date == my_date.Date;
+                        return field_date.Date == filter_date.Date;
                     }
                     return false;
                 case AttributeType.COMPANY:
@@ -1338,17 +1338,17 @@ namespace ConnectorProjectWorks
             switch (field.TypeId)
             {
                 case 3:
-                    return DateTime.TryParse(field_string_value, out var field_date) && DateTime.TryParse(field_value, out var my_date) && field_date.Date == my_date.Date;
+                    return DateTime.TryParse(field_string_value, out var field_date) && DateTime.TryParse(field_value, out var filter_date) && field_date.Date == filter_date.Date;
                 case 6:
-                    var um_val = string.Empty;
+                    var enum_val = string.Empty;
                     // The lookup uses the configured field name, so it only finds values when that
                     // name equals the field label apart from case.
-                    _custom_field_enum_values.TryGetValue(field_name, out var mapped_um_vals);
-                    mapped_um_vals?.TryGetValue(field_string_value, out um_val);
+                    _custom_field_enum_values.TryGetValue(field_name, out var mapped_enum_vals);
+                    mapped_enum_vals?.TryGetValue(field_string_value, out enum_val);
 
-                    if (!string.IsNullOrEmpty(um_val))
+                    if (!string.IsNullOrEmpty(enum_val))
                     {
-                        field_string_value = um_val;
+                        field_string_value = enum_val;
                     }
 
                     return field_string_value.Equals(field_value, StringComparison.InvariantCultureIgnoreCase);
