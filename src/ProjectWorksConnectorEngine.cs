@@ -243,17 +243,17 @@ namespace ConnectorProjectWorks
             try
             {
                 LoadAccessSettings(out var auth, out var api_url);
-                var skip = 1;
+                var page_number = 1;
                 var custom_fields = new List<ConnectorCustomField>();
                 var api_url_custom_fields = api_url + "/CustomFields";
 
                 _logger.LogMessage("Extract pre load attributes started", LogLevel.DEBUG);
 
-                // Paging starts at 1. The loop stops when GetPagedData reports next_skip <= 0 or
+                // Paging starts at 1. The loop stops when GetPagedData reports no next page or
                 // returns an empty page.
-                while (skip > 0)
+                while (page_number > 0)
                 {
-                    var page = HttpHelper.GetPagedData<CustomFieldItem>(api_url_custom_fields, auth, skip, out var next_skip);
+                    var page = HttpHelper.GetPagedData<CustomFieldItem>(api_url_custom_fields, auth, page_number, out var next_page_number);
                     if (!page.Any())
                     {
                         break;
@@ -335,7 +335,7 @@ namespace ConnectorProjectWorks
                         }
                     }
 
-                    skip = next_skip;
+                    page_number = next_page_number;
                 }
 
                 return custom_fields;
@@ -360,16 +360,16 @@ namespace ConnectorProjectWorks
 
             try
             {
-                var skip = 1;
+                var page_number = 1;
                 // The custom fields of every entity type are loaded, the same path the pre-load
                 // reads, so contact and company dropdown fields get their option maps too.
                 var api_url_custom_fields = api_url + "/CustomFields";
 
                 _logger.LogMessage("Extract pre load attributes started", LogLevel.DEBUG);
 
-                while (skip > 0)
+                while (page_number > 0)
                 {
-                    var page = HttpHelper.GetPagedData<CustomFieldItem>(api_url_custom_fields, auth, skip, out var next_skip).ToList();
+                    var page = HttpHelper.GetPagedData<CustomFieldItem>(api_url_custom_fields, auth, page_number, out var next_page_number).ToList();
                     if (!page.Any())
                     {
                         break;
@@ -395,7 +395,7 @@ namespace ConnectorProjectWorks
                         }
                     }
 
-                    skip = next_skip;
+                    page_number = next_page_number;
                 }
             }
             catch (Exception ex)
@@ -488,13 +488,13 @@ namespace ConnectorProjectWorks
             }
 
             LogIfNotManual("Import billing contacts started", LogLevel.INFO);
-            var skip = 1;
-            while (skip > 0)
+            var page_number = 1;
+            while (page_number > 0)
             {
                 try
                 {
                     LogIfNotManual("Getting billing contact list started", LogLevel.DEBUG);
-                    var billing_contact_list = HttpHelper.GetPagedData<BillingContactItem>(billing_url, auth, skip, out var next_skip);
+                    var billing_contact_list = HttpHelper.GetPagedData<BillingContactItem>(billing_url, auth, page_number, out var next_page_number);
 
                     foreach (var billing_contact in billing_contact_list)
                     {
@@ -524,7 +524,7 @@ namespace ConnectorProjectWorks
                             _company_staff.Add(billing_contact.ClientId, list);
                         }
                     }
-                    skip = next_skip;
+                    page_number = next_page_number;
                 }
                 catch (Exception ex)
                 {
@@ -553,13 +553,13 @@ namespace ConnectorProjectWorks
             }
 
             LogIfNotManual("Import user contacts started", LogLevel.INFO);
-            var skip = 1;
-            while (skip > 0)
+            var page_number = 1;
+            while (page_number > 0)
             {
                 try
                 {
                     LogIfNotManual("Getting user contact list started", LogLevel.DEBUG);
-                    var user_contact_list = HttpHelper.GetPagedData<UserContactItem>(user_url, auth, skip, out var next_skip);
+                    var user_contact_list = HttpHelper.GetPagedData<UserContactItem>(user_url, auth, page_number, out var next_page_number);
                     foreach (var user_contact in user_contact_list)
                     {
                         var contact = CreateUserContact(user_contact);
@@ -570,7 +570,7 @@ namespace ConnectorProjectWorks
                         _contacts.TryAdd((user_contact.UserId, true), contact, false, null);
                     }
 
-                    skip = next_skip;
+                    page_number = next_page_number;
                 }
                 catch (Exception ex)
                 {
@@ -598,14 +598,14 @@ namespace ConnectorProjectWorks
                 {
                     clients_url += "&" + filter_name + "=" + Uri.EscapeDataString(filter_value);
                 }
-                var skip = 1;
+                var page_number = 1;
 
-                while (skip > 0)
+                while (page_number > 0)
                 {
                     try
                     {
-                        var page = HttpHelper.GetPagedData<CompanyItem>(clients_url, auth, skip, out var next_skip);
-                        // With a null page the skip value is never advanced, so this repeats the
+                        var page = HttpHelper.GetPagedData<CompanyItem>(clients_url, auth, page_number, out var next_page_number);
+                        // With a null page the page number is never advanced, so this repeats the
                         // same request.
                         if (page == null)
                         {
@@ -630,7 +630,7 @@ namespace ConnectorProjectWorks
                             _companies.TryAdd(client.ClientId, company, false, null);
                         }
 
-                        skip = next_skip;
+                        page_number = next_page_number;
                     }
                     catch (Exception ex)
                     {
@@ -656,7 +656,7 @@ namespace ConnectorProjectWorks
             {
                 return;
             }
-            var skip = 1;
+            var page_number = 1;
 
             var projects_url = api_base_url + "/Projects?query.includeCustomFields=true";
             if (!string.IsNullOrWhiteSpace(filter_name) && !string.IsNullOrWhiteSpace(filter_value))
@@ -686,11 +686,11 @@ namespace ConnectorProjectWorks
             LogIfNotManual("Import jobs started", LogLevel.INFO);
 
             var mappings = ProjectWorksDescriber.GetMappingsList();
-            while (skip > 0)
+            while (page_number > 0)
             {
                 try
                 {
-                    var page = HttpHelper.GetPagedData<ProjectItem>(projects_url, auth, skip, out var next_skip);
+                    var page = HttpHelper.GetPagedData<ProjectItem>(projects_url, auth, page_number, out var next_page_number);
                     foreach (var project in page)
                     {
                         // Project number matching is checked exactly here, case-insensitively,
@@ -853,7 +853,7 @@ namespace ConnectorProjectWorks
                         _projects.TryAdd(project.ProjectId, input_project, false, null);
                     }
 
-                    skip = next_skip;
+                    page_number = next_page_number;
                 }
                 catch (Exception ex)
                 {
@@ -861,9 +861,9 @@ namespace ConnectorProjectWorks
                     _logger.LogMessage($"Error in importing jobs: {ex}", LogLevel.ERROR);
                     if (!string.IsNullOrWhiteSpace(projects_url))
                     {
-                        // The page number is logged because the URL itself does not carry the skip
-                        // value.
-                        _logger.LogMessage($"Url when error happened (Page { skip }: { projects_url}", LogLevel.ERROR);
+                        // The page number is logged because the URL itself does not carry the page
+                        // number.
+                        _logger.LogMessage($"Url when error happened (Page { page_number }: { projects_url}", LogLevel.ERROR);
                     }
                     break;
                 }
