@@ -83,8 +83,7 @@ namespace ConnectorProjectWorks
 		{
 			using (var bodyReader = new StreamReader(response.GetResponseStream()))
 			{
-				var body = bodyReader.ReadToEnd();
-				return body;
+				return bodyReader.ReadToEnd();
 			}
 		}
 	}

@@ -369,7 +369,7 @@ namespace ConnectorProjectWorks
 
                 while (page_number > 0)
                 {
-                    var page = HttpHelper.GetPagedData<CustomFieldItem>(api_url_custom_fields, auth, page_number, out var next_page_number).ToList();
+                    var page = HttpHelper.GetPagedData<CustomFieldItem>(api_url_custom_fields, auth, page_number, out var next_page_number);
                     if (!page.Any())
                     {
                         break;
@@ -680,8 +680,7 @@ namespace ConnectorProjectWorks
             }
 
             // Update url with filters
-            var modified_filter = GetModifiedSinceFilter(num_days, only_jobs_updated_since_last_updated_date);
-            projects_url += modified_filter;
+            projects_url += GetModifiedSinceFilter(num_days, only_jobs_updated_since_last_updated_date);
 
             LogIfNotManual("Import jobs started", LogLevel.INFO);
 
@@ -831,7 +830,7 @@ namespace ConnectorProjectWorks
 
                         // Identifying by name is always added last, after the id and number
                         // identities.
-                        input_project.IdentifyByProperty(nameof(Contracts.Data.ImportModel.Project.Name));
+                        input_project.IdentifyByProperty(nameof(Project.Name));
 
                         if (project.CustomFields != null && CustomFieldsAreMapped(ConnectorMappingEntityType.JOB))
                         {
@@ -881,13 +880,10 @@ namespace ConnectorProjectWorks
                 return null;
             }
 
-            var first_name = item.FirstName;
-            var last_name = item.LastName;
-
             var contact = new Contact
             {
-                FirstName = first_name,
-                LastName = last_name,
+                FirstName = item.FirstName,
+                LastName = item.LastName,
                 Email = item.Email ?? "",
                 Attributes = AttributeList.Create(new[] {
                     CreateAttrib("ProjectWorks User ID", item.UserId),
@@ -935,7 +931,7 @@ namespace ConnectorProjectWorks
             {
                 var name_parts = item.ContactName.Split(' ');
                 first_name = name_parts[0];
-                last_name = string.Join(" ", item.ContactName.Replace(first_name + " ", ""));
+                last_name = item.ContactName.Replace(first_name + " ", "");
             }
             else
             {
@@ -1067,9 +1063,7 @@ namespace ConnectorProjectWorks
                 return CreateAttrib(attrib_name, SpecifyDateKind(attrib_date, true));
             }
 
-            var attrib = CreateAttrib(attrib_name, attrib_value);
-
-            return attrib;
+            return CreateAttrib(attrib_name, attrib_value);
         }
 
         #region Address helpers
