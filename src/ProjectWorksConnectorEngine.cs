@@ -10,6 +10,7 @@ using Newtonsoft.Json;
 using SynergyServerScripting.Connectors;
 using Attribute = Contracts.Data.ImportModel.Attribute;
 using DateTime = System.DateTime;
+using ProjectWorksFieldType = ConnectorProjectWorks.ProjectWorksDescriber.ProjectWorksFieldType;
 
 namespace ConnectorProjectWorks
 {
@@ -1037,16 +1038,16 @@ namespace ConnectorProjectWorks
                 return null;
             }
 
-            // For type 6 the stored option value is replaced with its display text when known.
+            // For an ENUM field the stored option value is replaced with its display text when known.
             // Unknown or empty text keeps the raw value.
-            if (item.TypeId == 6 && _custom_field_enum_values.TryGetValue(attrib_name, out var mapped_enum_vals))
+            if (item.TypeId == (int)ProjectWorksFieldType.ENUM && _custom_field_enum_values.TryGetValue(attrib_name, out var mapped_enum_vals))
             {
                 if (mapped_enum_vals.TryGetValue(attrib_value, out var resultValue) && !string.IsNullOrEmpty(resultValue))
                 {
                     attrib_value = resultValue;
                 }
             }
-            else if (item.TypeId == 10 && item.MultiSelectValues != null && _custom_field_enum_values.TryGetValue(attrib_name, out var mapped_vals))
+            else if (item.TypeId == (int)ProjectWorksFieldType.MULTI_SELECT && item.MultiSelectValues != null && _custom_field_enum_values.TryGetValue(attrib_name, out var mapped_vals))
             {
                 var values = new List<string>();
                 foreach (var selected in item.MultiSelectValues)
@@ -1058,7 +1059,7 @@ namespace ConnectorProjectWorks
                 }
                 attrib_value = string.Join(", ", values);
             }
-            else if (item.TypeId == 3 && DateTime.TryParse(attrib_value, out var attrib_date))
+            else if (item.TypeId == (int)ProjectWorksFieldType.DATE && DateTime.TryParse(attrib_value, out var attrib_date))
             {
                 return CreateAttrib(attrib_name, SpecifyDateKind(attrib_date, true));
             }
@@ -1329,11 +1330,11 @@ namespace ConnectorProjectWorks
 
             var field_string_value = field.Value?.Trim() ?? string.Empty;
 
-            switch (field.TypeId)
+            switch ((ProjectWorksFieldType)field.TypeId)
             {
-                case 3:
+                case ProjectWorksFieldType.DATE:
                     return DateTime.TryParse(field_string_value, out var field_date) && DateTime.TryParse(field_value, out var filter_date) && field_date.Date == filter_date.Date;
-                case 6:
+                case ProjectWorksFieldType.ENUM:
                     var enum_val = string.Empty;
                     // The lookup uses the configured field name, so it only finds values when that
                     // name equals the field label apart from case.
@@ -1346,9 +1347,9 @@ namespace ConnectorProjectWorks
                     }
 
                     return field_string_value.Equals(field_value, StringComparison.InvariantCultureIgnoreCase);
-                case 8:
+                case ProjectWorksFieldType.CHECKBOX:
                     return IsTruthy(field_string_value) == IsTruthy(field_value);
-                case 10:
+                case ProjectWorksFieldType.MULTI_SELECT:
                     _custom_field_enum_values.TryGetValue(field_name, out var mapped_vals);
                     var values = new List<string>();
                     foreach (var selected in field.MultiSelectValues ?? new List<string>())
@@ -1358,7 +1359,7 @@ namespace ConnectorProjectWorks
                             values.Add(resultValue);
                         }
                     }
-                    // A type 10 field only matches when its option map exists and a mapped
+                    // A MULTI_SELECT field only matches when its option map exists and a mapped
                     // selection equals the filter value.
                     return mapped_vals != null && values.Any(v => v.Equals(field_value, StringComparison.InvariantCultureIgnoreCase));
             }
