@@ -1038,8 +1038,8 @@ namespace ConnectorProjectWorks
                 return null;
             }
 
-            // For an ENUM field the stored option value is replaced with its display text when known.
-            // Unknown or empty text keeps the raw value.
+            // For an ENUM field the stored option value is replaced with its display text
+            // when known. Unknown or empty text keeps the raw value.
             if (item.TypeId == (int)ProjectWorksFieldType.ENUM && _custom_field_enum_values.TryGetValue(attrib_name, out var mapped_enum_vals))
             {
                 if (mapped_enum_vals.TryGetValue(attrib_value, out var resultValue) && !string.IsNullOrEmpty(resultValue))
